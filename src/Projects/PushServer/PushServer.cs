@@ -1,0 +1,6 @@
+namespace PushServer
+{
+    public class PushServer
+    {
+    }
+}
