@@ -110,6 +110,8 @@ namespace ZKInBioConnector.Tests
             Assert.Equal(2, all.Rows.Count);
             Assert.Equal("5", all.Rows[0]["EnrollNumber"]);
             Assert.Equal("1234", all.Rows[0]["Password"]);
+            Assert.Equal("1005", all.Rows[0]["CardNumber"]);
+            Assert.Equal("2005", all.Rows[1]["CardNumber"]);
             DataTable fingers = (DataTable)all.Rows[0]["FingerPrints"];
             Assert.Equal(0, fingers.Rows[0]["FingerId"]);
             Assert.Equal("QUJDRA==", fingers.Rows[0]["Template"]);
@@ -121,10 +123,12 @@ namespace ZKInBioConnector.Tests
 
             DataTable one = connector.GetUserInfo(6);
             Assert.Equal("6", Assert.Single(one.Rows.Cast<DataRow>())["EnrollNumber"]);
+            Assert.Equal("2005", one.Rows[0]["CardNumber"]);
             Assert.Equal("RUZHSA==", ((DataTable)one.Rows[0]["FingerPrints"]).Rows[0]["Template"]);
 
             DataTable door2 = connector.GetAllUserInfoInbioDoors(true, 2);
             Assert.Equal("6", Assert.Single(door2.Rows.Cast<DataRow>())["EnrollNumber"]);
+            Assert.Equal("2005", door2.Rows[0]["CardNumber"]);
 
             DataTable enroll = connector.GetEnrollDataStr(5, 1, 0);
             Assert.Equal("QUJDRA==", Assert.Single(enroll.Rows.Cast<DataRow>())["Template"]);
@@ -231,6 +235,23 @@ namespace ZKInBioConnector.Tests
             Assert.True(connector.InbioData(2, "firstcard", "DoorID=1", "", "", out result));
             Assert.Equal(new[] { "2,3" }, TestPanel.Read(connector, "firstcard", ""));
             Assert.False(connector.InbioData(1, "nosuchtable", "DoorID=1", "", "", out result));
+        }
+    
+        [Fact]
+        public void ClearAllDataEmptiesEveryTableItLoaded()
+        {
+            ZKInBioConnector connector = TestPanel.Connect("127.0.0.20");
+            LoadTwoUsers(connector, 6);
+            Assert.True(connector.SetTimeZone("1", 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30));
+            Assert.True(connector.SendInbioInformation());
+            Assert.True(connector.setInbioEvents("EventType=0\tInAddr=1\tOutType=0\tOutAddr=2\tOutTime=5"));
+            Assert.True(connector.setInbioMultiCard("1", "1", "2", "3", "", "", ""));
+
+            Assert.True(connector.ClearAllData());
+            foreach (string table in new[] { "user", "templatev10", "userauthorize", "timezone", "inoutfun", "multimcard" })
+            {
+                Assert.Empty(TestPanel.Read(connector, table, ""));
+            }
         }
     }
 }

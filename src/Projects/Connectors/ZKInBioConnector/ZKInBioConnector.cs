@@ -556,7 +556,7 @@ namespace ZKInBioConnector
                 {
                     result += DeleteDeviceData(h, "templatev10", "", "");
                     Thread.Sleep(100);
-                    result += DeleteDeviceData(h, "multicard", "", "");
+                    result += DeleteDeviceData(h, "multimcard", "", "");
                 }
 
                 StartRealTimeReads();
@@ -845,7 +845,7 @@ namespace ZKInBioConnector
                         privilege = Convert.ToInt32(data[6]); 
                         txtPassword = data[2];
                         isUserEnabled = true;
-                        cardNumber = data[0];
+                        cardNumber = data[0].TrimStart('\n');
 
                         //Get finger prints
                         if (!_isC3)
@@ -990,7 +990,7 @@ namespace ZKInBioConnector
                                 privilege = Convert.ToInt32(infos[6]);
                                 txtPassword = infos[2];
                                 isUserEnabled = true;
-                                cardNumber = infos[0];
+                                cardNumber = infos[0].TrimStart('\n');
 
                                 if (NeedSentTwoCards && NumberToAddTwoCards > 0)
                                 {
@@ -1148,7 +1148,7 @@ namespace ZKInBioConnector
                         privilege = Convert.ToInt32(data[6]);
                         txtPassword = data[2];
                         isUserEnabled = true;
-                        cardNumber = data[0];
+                        cardNumber = data[0].TrimStart('\n');
 
                         if (NeedSentTwoCards && NumberToAddTwoCards > 0)
                         {
