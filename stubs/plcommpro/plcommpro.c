@@ -25,6 +25,7 @@ typedef struct
 typedef struct
 {
     List fields;
+    List keys;
     List *records;
     int recordCount;
 } Table;
@@ -55,6 +56,12 @@ static const char *_tableFields[TABLE_COUNT] =
     "Index\tDoorId\tGroup1\tGroup2\tGroup3\tGroup4\tGroup5",
     "",
     ""
+};
+
+/* A line whose keys match a record that the table holds updates that record. */
+static const char *_tableKeys[TABLE_COUNT] =
+{
+    "Pin", "", "Pin\tFingerID", "", "TimezoneId", "", "Index", "Index", ""
 };
 
 static const char *_dayNames[] = { "Sun", "Mon", "Tue", "Wed", "Thu", "Fri", "Sat", "Hol1", "Hol2", "Hol3" };
@@ -130,6 +137,24 @@ static const char *ValueOf(const List *items, const char *name, size_t length)
     return NULL;
 }
 
+/* Replaces the Name=Value item of the same name in the list, or adds it. */
+static void SetItem(List *list, const char *item)
+{
+    size_t length = NameLength(item);
+
+    for (int i = 0; i < list->count; i++)
+    {
+        if (NameLength(list->items[i]) == length && strncmp(list->items[i], item, length) == 0)
+        {
+            free(list->items[i]);
+            list->items[i] = strdup(item);
+            return;
+        }
+    }
+
+    ListAdd(list, item);
+}
+
 static int Matches(const List *record, const List *conditions)
 {
     for (int i = 0; i < conditions->count; i++)
@@ -158,6 +183,30 @@ static void AddRecord(Table *table, List record)
             char *name = strndup(record.items[i], length);
             ListAdd(&table->fields, name);
             free(name);
+        }
+    }
+
+    for (int r = 0; table->keys.count && r < table->recordCount; r++)
+    {
+        int same = 1;
+
+        for (int k = 0; same && k < table->keys.count; k++)
+        {
+            const char *key = table->keys.items[k];
+            const char *wanted = ValueOf(&record, key, strlen(key));
+            const char *value = ValueOf(&table->records[r], key, strlen(key));
+            same = wanted && value && strcmp(wanted, value) == 0;
+        }
+
+        for (int i = 0; same && i < record.count; i++)
+        {
+            SetItem(&table->records[r], record.items[i]);
+        }
+
+        if (same)
+        {
+            ListFree(&record);
+            return;
         }
     }
 
@@ -208,6 +257,7 @@ static int OpenPanel(const char *ip, int port)
     for (int i = 0; i < TABLE_COUNT; i++)
     {
         panel->tables[i].fields = Split(_tableFields[i], "\t");
+        panel->tables[i].keys = Split(_tableKeys[i], "\t");
     }
 
     for (int day = 0; day < 10; day++)
@@ -417,25 +467,7 @@ int SetDeviceParam(void *h, const char *itemValues)
     for (int i = 0; panel && i < items.count; i++)
     {
         size_t length = NameLength(items.items[i]);
-        int index = -1;
-
-        for (int p = 0; p < panel->params.count; p++)
-        {
-            if (NameLength(panel->params.items[p]) == length && strncmp(panel->params.items[p], items.items[i], length) == 0)
-            {
-                index = p;
-            }
-        }
-
-        if (index >= 0)
-        {
-            free(panel->params.items[index]);
-            panel->params.items[index] = strdup(items.items[i]);
-        }
-        else
-        {
-            ListAdd(&panel->params, items.items[i]);
-        }
+        SetItem(&panel->params, items.items[i]);
 
         if (length == 8 && strncmp(items.items[i], "DateTime", 8) == 0 && items.items[i][8])
         {

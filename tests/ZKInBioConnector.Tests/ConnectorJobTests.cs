@@ -12,7 +12,7 @@ namespace ZKInBioConnector.Tests
 {
     public class ConnectorJobTests
     {
-        private static void LoadTwoUsers(ZKInBioConnector connector, int secondPin)
+        private static void LoadTwoUsers(ZKInBioConnector connector, int secondPin, string secondGroup = null)
         {
             Assert.True(connector.SetUserInfo(5, "Ana", "1234", 0, true, "1005", "", ""));
             Assert.True(connector.SetUserInfo(secondPin, "Rui", "5678", 0, true, "2005", true, "3", "", ""));
@@ -20,6 +20,12 @@ namespace ZKInBioConnector.Tests
             Assert.True(connector.SetEnrollData(secondPin, 6, 0, "RUZHSA==", 0, new byte[0]));
             Assert.True(connector.SetUserAuthorize("5", "1", 1));
             Assert.True(connector.SetUserAuthorize(secondPin.ToString(), "1", 2));
+
+            if (secondGroup != null)
+            {
+                Assert.True(connector.SetUserGroup(secondPin, secondGroup, 0));
+            }
+
             Assert.True(connector.SendInbioInformation());
         }
 
@@ -82,18 +88,16 @@ namespace ZKInBioConnector.Tests
         {
             ZKInBioConnector connector = TestPanel.Connect("127.0.0.12");
             LoadTwoUsers(connector, 6);
-            LoadTwoUsers(connector, 6);
 
             Hashtable week = new Hashtable();
             week[0] = new ArrayList { new DayScheduleBlock { StartTime = new TimeSpan(8, 0, 0), EndTime = new TimeSpan(12, 0, 0) } };
             string holiday;
-            Assert.True(connector.SetUserGroup(7, "4", 0));
             Assert.True(connector.SetTimeZone("1", 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30));
             Assert.True(connector.SetTZInfo(2, week));
             Assert.True(connector.InbioData(1, "holiday", "Holiday=1\tHolidayType=2", "", "", out holiday));
-            Assert.True(connector.SendInbioInformation());
+            LoadTwoUsers(connector, 6, "4");
 
-            Assert.Equal(new[] { "1005,5,1234,", "2005,6,5678,3", "0,7,0,4" }, TestPanel.Read(connector, "user", "CardNo\tPin\tPassword\tGroup"));
+            Assert.Equal(new[] { "1005,5,1234,", "2005,6,5678,4" }, TestPanel.Read(connector, "user", "CardNo\tPin\tPassword\tGroup"));
             Assert.Equal(new[] { "5,0,1,QUJDRA==,8", "6,6,1,RUZHSA==,8" }, TestPanel.Read(connector, "templatev10", "Pin\tFingerID\tValid\tTemplate\tSize"));
             Assert.Equal(new[] { "5,1,1", "6,1,2" }, TestPanel.Read(connector, "userauthorize", "Pin\tAuthorizeTimezoneId\tAuthorizeDoorId"));
             Assert.Equal(new[] { "1,1,13,30", "2," + ((800 << 16) + 1200) + ",0,0" }, TestPanel.Read(connector, "timezone", "TimezoneId\tSunTime1\tThuTime1\tHol3Time3"));
@@ -216,7 +220,8 @@ namespace ZKInBioConnector.Tests
 
             Assert.True(connector.setInbioMultiCard("1", "1", "2", "3", "", "", ""));
             Assert.True(connector.setInbioMultiCard("2", "1", "4", "", "", "", ""));
-            Assert.Equal(new[] { "1,1,2,3,0,0,0", "2,1,4,0,0,0,0" }, TestPanel.Read(connector, "multimcard", ""));
+            Assert.True(connector.setInbioMultiCard("1", "1", "5", "", "", "", ""));
+            Assert.Equal(new[] { "1,1,5,0,0,0,0", "2,1,4,0,0,0,0" }, TestPanel.Read(connector, "multimcard", ""));
             Assert.True(connector.deleteInbioMultiCard("1", ""));
             Assert.True(connector.deleteInbioMultiCard("", "4"));
             Assert.Empty(TestPanel.Read(connector, "multimcard", ""));
