@@ -69,6 +69,8 @@ static const char *_dayNames[] = { "Sun", "Mon", "Tue", "Wed", "Thu", "Fri", "Sa
 static pthread_mutex_t _lock = PTHREAD_MUTEX_INITIALIZER;
 static Panel *_panels[MAX_PANELS];
 static int _panelCount;
+static Panel **_sessions;
+static int _sessionCount;
 
 static void ListAdd(List *list, const char *item)
 {
@@ -214,10 +216,11 @@ static void AddRecord(Table *table, List record)
     table->records[table->recordCount++] = record;
 }
 
+/* A handle is a session that Connect opened on a panel; Disconnect closes it. */
 static Panel *FindPanel(void *h)
 {
     intptr_t index = (intptr_t)h - 1;
-    return index >= 0 && index < _panelCount ? _panels[index] : NULL;
+    return index >= 0 && index < _sessionCount ? _sessions[index] : NULL;
 }
 
 static Table *FindTable(void *h, const char *tableName)
@@ -318,14 +321,28 @@ void *Connect(const char *parameters)
 
     pthread_mutex_lock(&_lock);
 
-    if (protocol && strcmp(protocol, "TCP") == 0 && ip && *ip)
+    if (protocol && strcmp(protocol, "TCP") == 0 && ip && *ip && (handle = OpenPanel(ip, port ? atoi(port) : 0)))
     {
-        handle = OpenPanel(ip, port ? atoi(port) : 0);
+        _sessions = realloc(_sessions, (_sessionCount + 1) * sizeof(Panel *));
+        _sessions[_sessionCount++] = _panels[handle - 1];
+        handle = _sessionCount;
     }
 
     pthread_mutex_unlock(&_lock);
     ListFree(&items);
     return (void *)(intptr_t)handle;
+}
+
+void Disconnect(void *h)
+{
+    pthread_mutex_lock(&_lock);
+
+    if (FindPanel(h))
+    {
+        _sessions[(intptr_t)h - 1] = NULL;
+    }
+
+    pthread_mutex_unlock(&_lock);
 }
 
 int SetDeviceData(void *h, const char *tableName, const char *data, const char *options)

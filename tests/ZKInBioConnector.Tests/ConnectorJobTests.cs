@@ -3,7 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using AccessUtils;
 using DeviceConnections;
 using Xunit;
@@ -34,11 +36,14 @@ namespace ZKInBioConnector.Tests
         {
             ZKInBioConnector connector = TestPanel.Create("127.0.0.10");
             Assert.False(connector.CheckConnection());
+            Assert.False(connector.CheckConnect());
 
             Assert.True(connector.ConnectEthernet());
             Assert.True(connector.CheckConnection());
             Assert.True(connector.CheckConnect());
+            IntPtr session = (IntPtr)typeof(ZKInBioConnector).GetField("h", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connector);
             Assert.True(connector.Disconnect());
+            Assert.Equal(-1, TestPanel.GetRTLog(session, new byte[256], 256));
             Assert.False(connector.Disconnect());
 
             Assert.False(TestPanel.Create("").ConnectEthernet());
@@ -50,14 +55,20 @@ namespace ZKInBioConnector.Tests
             ZKInBioConnector connector = TestPanel.Connect("127.0.0.11", realTimeMovs: true, inbioEventTrigger: 202);
             List<DeviceConnVerifyEventArgs> verified = new List<DeviceConnVerifyEventArgs>();
             List<InbioEventTriggerEventArgs> triggers = new List<InbioEventTriggerEventArgs>();
-            connector.UserVerify += (sender, e) => { lock (verified) verified.Add(e); };
+            ManualResetEvent inTick = new ManualResetEvent(false);
+            ManualResetEvent release = new ManualResetEvent(false);
+            connector.UserVerify += (sender, e) => { lock (verified) verified.Add(e); inTick.Set(); release.WaitOne(); };
             connector.InbioEventTriggerReceived += (sender, e) => { lock (triggers) triggers.Add(e); };
 
-            Assert.True(connector.StopRealTimeReads());
             Assert.Equal(0, TestPanel.ReaderEvent("127.0.0.11", TestPanel.Port, 5, 1005, 2, 0, 1, 4));
+            Assert.True(inTick.WaitOne(15000));
+            Task<bool> stop = Task.Run(() => connector.StopRealTimeReads());
+            Assert.False(stop.Wait(500));
+            release.Set();
+            Assert.True(stop.Result);
             Assert.Equal(0, TestPanel.ReaderEvent("127.0.0.11", TestPanel.Port, 6, 1006, 1, 202, 0, 1));
             Thread.Sleep(11000);
-            Assert.Empty(verified);
+            Assert.Single(verified);
 
             Assert.True(connector.StartRealTimeReads());
             for (int i = 0; i < 150 && triggers.Count == 0; i++)
@@ -240,6 +251,7 @@ namespace ZKInBioConnector.Tests
             Assert.True(connector.InbioData(2, "firstcard", "DoorID=1", "", "", out result));
             Assert.Equal(new[] { "2,3" }, TestPanel.Read(connector, "firstcard", ""));
             Assert.False(connector.InbioData(1, "nosuchtable", "DoorID=1", "", "", out result));
+            Assert.False(connector.InbioData(0, "nosuchtable", "", "", "", out result));
         }
     
         [Fact]

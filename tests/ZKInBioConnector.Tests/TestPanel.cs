@@ -12,6 +12,9 @@ namespace ZKInBioConnector.Tests
         [DllImport("plcommpro")]
         public static extern int ReaderEvent(string ipAddress, int port, int pin, int cardNo, int door, int eventType, int inOutState, int verifyType);
 
+        [DllImport("plcommpro")]
+        public static extern int GetRTLog(IntPtr h, byte[] buffer, int bufferSize);
+
         public static ZKInBioConnector Create(string ip, bool realTimeMovs = false, int inbioEventTrigger = -1, bool needSentTwoCards = false, int numberToAddTwoCards = 0)
         {
             return new ZKInBioConnector("1", "Panel " + ip, "", 0, ip, Port, true, 1, "", false, false, true, false, null, false, inbioEventTrigger, false, false,

@@ -83,9 +83,17 @@ namespace ZKInBioConnector
 
         private void RealTime_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            realTime.Enabled = false;
-            proccessRtLog();
-            realTime.Enabled = true;
+            lock (realTime)
+            {
+                if (!realTime.Enabled)
+                {
+                    return;
+                }
+
+                realTime.Enabled = false;
+                proccessRtLog();
+                realTime.Enabled = true;
+            }
         }
 
         #region Eventos
@@ -341,7 +349,7 @@ namespace ZKInBioConnector
 
         public bool CheckConnect()
         {
-            bool result = true;
+            bool result = false;
             
             int bufferSize = 256;
             int count = 0;
@@ -384,6 +392,7 @@ namespace ZKInBioConnector
 
                     Thread.Sleep(100);
 
+                    Disconnect(h);
                     h = IntPtr.Zero;
                     _connected = false;
                     return true;
@@ -1614,7 +1623,10 @@ namespace ZKInBioConnector
                 return true;
             try
             {
-                realTime.Enabled = false;
+                lock (realTime)
+                {
+                    realTime.Enabled = false;
+                }
             }
             catch(Exception exc)
             {
@@ -2545,10 +2557,8 @@ namespace ZKInBioConnector
                     int bufferSize = 1024 * 1024 * 10;
                     byte[] buffer = new byte[bufferSize];
 
-                    GetDeviceData(h, ref buffer[0], bufferSize, tableName, data , filter, options);
+                    result = GetDeviceData(h, ref buffer[0], bufferSize, tableName, data , filter, options) >= 0;
                     strResult = System.Text.Encoding.Default.GetString(buffer);
-
-                    result = true;
                 }
                 else if(type == 1)
                 {
