@@ -321,7 +321,12 @@ void *Connect(const char *parameters)
 
     pthread_mutex_lock(&_lock);
 
-    if (protocol && strcmp(protocol, "TCP") == 0 && ip && *ip && (handle = OpenPanel(ip, port ? atoi(port) : 0)))
+    if (protocol && strcmp(protocol, "TCP") == 0 && ip && *ip)
+    {
+        handle = OpenPanel(ip, port ? atoi(port) : 0);
+    }
+
+    if (handle)
     {
         _sessions = realloc(_sessions, (_sessionCount + 1) * sizeof(Panel *));
         _sessions[_sessionCount++] = _panels[handle - 1];
