@@ -182,7 +182,6 @@ namespace ZKInBioConnector
         public override bool ConnectEthernet()
         {
             bool result = false;
-            int waitTime = -1000000;
 
             try
             {
@@ -237,8 +236,6 @@ namespace ZKInBioConnector
             try
             {
                 int result = 0;
-                int count = 0;
-
                 int bufferSize = 256;
 
                 int verify = 0;
@@ -247,10 +244,8 @@ namespace ZKInBioConnector
                 string[] movements;
                 string[] movArray;
 
-                byte[] buffer = new byte[256];
-                bufferSize = buffer.Length;
+                byte[] buffer = new byte[bufferSize];
                 DateTime dte;
-                dte = new DateTime();
                 
                 if (h != IntPtr.Zero)
                 {
@@ -284,7 +279,6 @@ namespace ZKInBioConnector
                                 {
                                     dte = Convert.ToDateTime(movArray[0]);
                                     cardNumber = Convert.ToInt32(movArray[1]);
-                                    string doorName = movArray[2].ToString();
                                     string doorId = movArray[3];
                                     int inOutType = Convert.ToInt32(movArray[4]);
                                     inOutState = Convert.ToInt32(movArray[5]);
@@ -308,8 +302,6 @@ namespace ZKInBioConnector
                                 }
                             }
                         }
-
-                        count++;
                     }
                     catch (Exception exc)
                     {
@@ -326,8 +318,6 @@ namespace ZKInBioConnector
         public override bool CheckConnection()
         {
             bool result = false;
-            int count = 0;
-            
             int bufferSize = 256;
 
             byte[] buffer = new byte[bufferSize];
@@ -352,7 +342,6 @@ namespace ZKInBioConnector
             bool result = false;
             
             int bufferSize = 256;
-            int count = 0;
 
             byte[] buffer = new byte[bufferSize];
 
@@ -830,9 +819,6 @@ namespace ZKInBioConnector
 
                     DataTable dtFingerPrints = AccessUtils.AccessUtils.GenerateFingerTable();
 
-                    string dwEnrollData = string.Empty;
-                    int imgLenght = -1;
-
                     string info = System.Text.Encoding.Default.GetString(buffer);
                     string[] users = info.Split('\r');
 
@@ -1023,9 +1009,6 @@ namespace ZKInBioConnector
 
                                     if (getFingerPrints)
                                     {
-                                        string dwEnrollData = string.Empty;
-                                        int imgLenght = -1;
-
                                         if (GetDeviceData(h, ref bufferTemplates[0], bufferSize, tableName, deviceDataFilter, deviceFilterCondition, options) >= 0)
                                         {
                                             Thread.Sleep(100);
@@ -1181,9 +1164,6 @@ namespace ZKInBioConnector
 
                             if (getFingerPrints)
                             {
-                                string dwEnrollData = string.Empty;
-                                int imgLenght = -1;
-
                                 if (GetDeviceData(h, ref bufferTemplates[0], bufferSize, tableName, deviceDataFilter, deviceFilterCondition, options) >= 0)
                                 {
                                     Thread.Sleep(100);
@@ -1980,7 +1960,6 @@ namespace ZKInBioConnector
         private bool ConnectEthernetWithoutRelease()
         {
             bool result = false;
-            int waitTime = -1000000;
 
             try
             {
