@@ -1659,11 +1659,11 @@ namespace ZKInBioConnector
             {
                 string userData = "Pin=" + enrollNumber.ToString() + "\tGroup=" + idGroup;
 
-                string tableName = "Pin=" + enrollNumber.ToString();
+                string deviceDataFilter = "Pin=" + enrollNumber.ToString();
 
-                if (!listDelete.Contains(tableName))
+                if (!listDelete.Contains(deviceDataFilter))
                 {
-                    listDelete.Add(tableName);
+                    listDelete.Add(deviceDataFilter);
                 }
 
                 listUser.Add(userData);
@@ -1871,11 +1871,11 @@ namespace ZKInBioConnector
             options.Append("\tAuthorizeDoorId=");
             options.Append(AuthorizeDoorId);
 
-            string tableName = "Pin=" + idEmployee;
+            string deviceDataFilter = "Pin=" + idEmployee;
 
-            if (!listDelete.Contains(tableName))
+            if (!listDelete.Contains(deviceDataFilter))
             {
-                listDelete.Add(tableName);
+                listDelete.Add(deviceDataFilter);
             }
 
             listUserAuthorize.Add(options.ToString());
@@ -1897,11 +1897,11 @@ namespace ZKInBioConnector
             {
                 string userData = "Pin=" + dwEnrollNumber.ToString() + "\tFingerID=" + dwBackupNumber.ToString() + "\tValid=1\tTemplate=" + dwEnrollData.ToString();
 
-                string tableName2 = "Pin=" + dwEnrollNumber.ToString();
+                string deviceDataFilter = "Pin=" + dwEnrollNumber.ToString();
 
-                if (!listDelete.Contains(tableName2))
+                if (!listDelete.Contains(deviceDataFilter))
                 {
-                    listDelete.Add(tableName2);
+                    listDelete.Add(deviceDataFilter);
                 }
 
                 listTemplatev10.Add(userData);
@@ -1935,11 +1935,11 @@ namespace ZKInBioConnector
 
                 LogMessage("data to send: " + userData.Replace("\tPassword=" + password + "\t", "\tPassword=***\t"));
 
-                string tableName = "Pin=" + dwEnrollNumber.ToString();
+                string deviceDataFilter = "Pin=" + dwEnrollNumber.ToString();
 
-                if (!listDelete.Contains(tableName))
+                if (!listDelete.Contains(deviceDataFilter))
                 {
-                    listDelete.Add(tableName);
+                    listDelete.Add(deviceDataFilter);
                 }
 
                 listUser.Add(userData);
