@@ -1513,7 +1513,7 @@ namespace ZKInBioConnector
                     }
 
                     string tmpStr = "";
-                    string dwEnrollData = templateInfo[5].ToString();
+                    string dwEnrollData = templateInfo[5];
                     string sTmpData = "";
 
                     dt.Rows.Add(new object[]
