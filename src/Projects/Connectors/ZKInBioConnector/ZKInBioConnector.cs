@@ -1494,11 +1494,11 @@ namespace ZKInBioConnector
                 byte[] buffer = new byte[bufferSize];
 
                 string tableName = "templatev10";
-                string deviceDataFilter = "Pin=" + dwEnrollNumber.ToString() + "\tFingerID=" + dwBackupNumber.ToString();
-                string deviceFilterCondition = "";
-                string tableType = "";
+                string deviceFilterCondition = "Pin=" + dwEnrollNumber.ToString() + "\tFingerID=" + dwBackupNumber.ToString();
+                string options = "";
+                string deviceDataFilter = "";
 
-                int result = GetDeviceData(h, ref buffer[0], bufferSize, tableName, tableType, deviceDataFilter, deviceFilterCondition);
+                int result = GetDeviceData(h, ref buffer[0], bufferSize, tableName, deviceDataFilter, deviceFilterCondition, options);
                 Thread.Sleep(100);
                 string info = System.Text.Encoding.Default.GetString(buffer);
                 string[] enrollData = info.Split('\r');
