@@ -1884,7 +1884,7 @@ namespace ZKInBioConnector
         }
         #endregion
 
-        #region Private Methods
+        #region Métodos privados
 
         private bool PerformSetEnrollData(int dwEnrollNumber, int dwBackupNumber, int dwMachinePrivilege, string dwEnrollData, int dwPassword, byte[] templateBytes)
         {
